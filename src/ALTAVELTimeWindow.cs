@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Windows.Markup;
 using System.Linq;
 using TitlePluginsInterfaces;
+using TitlePluginsInterfaces.Helpers;
 
 namespace ZenmeTec
 {
@@ -184,17 +185,17 @@ namespace ZenmeTec
                 {
                     if (_team1FoulsCount != value)
                     {
-                        // The old count is captured by the closure but read only when the
-                        // dispatcher runs it. By then _team1FoulsCount has already been set to
-                        // value below, so a cross-thread call passes the new count as the old one.
+                        // The old count is copied before the field is set below, so the queued
+                        // cross-thread call stops the storyboard of the count shown before.
+                        int oldFoulsCount = _team1FoulsCount;
                         if (!m_titleWndCtrl.Dispatcher.CheckAccess())
                             m_titleWndCtrl.Dispatcher.BeginInvoke(new Action(() =>
                                 {
-                                    SetTeamFouls(1, value, _team1FoulsCount);
+                                    SetTeamFouls(1, value, oldFoulsCount);
                                 }
                             ));
                         else
-                            SetTeamFouls(1, value, _team1FoulsCount);
+                            SetTeamFouls(1, value, oldFoulsCount);
                         _team1FoulsCount = value;
                         SetTextBlockText(s_team1Fouls, value.ToString());
                     }
@@ -215,16 +216,16 @@ namespace ZenmeTec
                 {
                     if (_team2FoulsCount != value)
                     {
-                        // This works the same as for team 1. The cross-thread path reads
-                        // _team2FoulsCount after it has already been updated.
+                        // This works the same as for team 1.
+                        int oldFoulsCount = _team2FoulsCount;
                         if (!m_titleWndCtrl.Dispatcher.CheckAccess())
                             m_titleWndCtrl.Dispatcher.BeginInvoke(new Action(() => 
                                 {
-                                    SetTeamFouls(2, value, _team2FoulsCount);
+                                    SetTeamFouls(2, value, oldFoulsCount);
                                 }
                             ));
                         else
-                            SetTeamFouls(2, value, _team2FoulsCount);
+                            SetTeamFouls(2, value, oldFoulsCount);
                         _team2FoulsCount = value;
                         SetTextBlockText(s_team2Fouls, value.ToString());
                     }
@@ -414,8 +415,8 @@ namespace ZenmeTec
         {
             switch (sbType)
             {
-                // Stopped shares the appearance duration. LastIdleSb and any other value not
-                // listed here fall through to zero.
+                // Stopped shares the appearance duration. Any value not listed here falls
+                // through to zero.
                 case TitleWindowStoryboardTypes.Stopped:
                 case TitleWindowStoryboardTypes.AppearanceSb:
                     return AppearanceSbDuration;
@@ -443,6 +444,8 @@ namespace ZenmeTec
                     return LastFoulSbDuration;
                 case TitleWindowStoryboardTypes.LastScoreSb:
                     return LastScoreSbDuration;
+                case TitleWindowStoryboardTypes.LastIdleSb:
+                    return LastIdleSbDuration;
             }
 
             return TimeSpan.Zero;

@@ -8,7 +8,7 @@ using System.IO;
 namespace ZenmeTec
 {
 	/// <summary>
-	/// Converter that returns the file name part of a path
+	/// Converter that returns the file name of a path without its extension
 	/// </summary>
 	[MarkupExtensionReturnType(typeof(System.Windows.Data.IValueConverter))]
 	[ValueConversion(typeof(String), typeof(String))]
@@ -26,7 +26,7 @@ namespace ZenmeTec
 		{
 			if(value == null)
 				return null;
-			return Path.GetFileName(value.ToString());
+			return Path.GetFileNameWithoutExtension(value.ToString());
 		}
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{

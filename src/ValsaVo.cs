@@ -87,7 +87,7 @@ namespace ZenmeTec
         private readonly ITextBlockDependencyLoader _txtBlockDepndencyLoader;
         private readonly StandartXamlParamsSource _paramsSource;
 
-        private Helpers.LogWriter _logWriter;
+        private LogWriter _logWriter;
 
         public PluginConfigViewModel ViewModel
         {
@@ -1255,7 +1255,7 @@ namespace ZenmeTec
 
         protected override void InitializeInternal(int processorsNum, int fifoSize)
         {
-            _logWriter = Helpers.LogWriter.Create("ValsaVo");
+            _logWriter = LogWriter.Create("ValsaVo");
             _titleWnds = new ALTAVELTimeWindow[processorsNum];
             InitSportPlayerInfo();
 

@@ -43,7 +43,8 @@ namespace TitlePluginsInterfaces
 		}
 
 		/// <summary>
-		/// The storyboard of that key and its natural duration; an absent one gives null and zero.
+		/// The storyboard of that key and its duration: the one it sets, else the natural one of
+		/// its animations. An absent storyboard gives null and zero.
 		/// </summary>
 		public static void TryLoadStoryboardInternal(UserControl ctrl, string key, out Storyboard sb, out TimeSpan duration)
 		{
@@ -51,10 +52,10 @@ namespace TitlePluginsInterfaces
 			duration = TimeSpan.Zero;
 			if (sb != null)
 			{
-				Duration naturalDuration = sb.CreateClock().NaturalDuration;
-				if (naturalDuration.HasTimeSpan)
+				Duration sbDuration = sb.Duration.HasTimeSpan ? sb.Duration : sb.CreateClock().NaturalDuration;
+				if (sbDuration.HasTimeSpan)
 				{
-					duration = naturalDuration.TimeSpan;
+					duration = sbDuration.TimeSpan;
 				}
 			}
 		}

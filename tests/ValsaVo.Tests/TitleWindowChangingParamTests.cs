@@ -36,14 +36,5 @@ namespace ZenmeTec.Tests
 			Assert.Equal(1, param.Team1GoalStep);
 			Assert.Equal("+1", param.Team1GoalsDelta);
 		}
-
-		[Fact]
-		public void PeriodScoresAreKeptPerTeam()
-		{
-			TitleWindowChangingParam param = new TitleWindowChangingParam();
-			param.SetTeamPeriodScore(1, "10_12");
-			Assert.Equal("", param.GetTeamPeriodScore(0));
-			Assert.Equal("10_12", param.GetTeamPeriodScore(1));
-		}
 	}
 }

@@ -88,10 +88,11 @@ namespace ZenmeTec.Example
 			Thread.Sleep(TimeSpan.FromSeconds(seconds / 2));
 			playerInfo.SetPlayer(0, 1, "7", 2, 0, 0);
 			Thread.Sleep(TimeSpan.FromSeconds(seconds / 2));
+			// The title plays out after the stop, down to its disappearance: the picture kept is the
+			// last frame played while it was on air.
 			byte[] shownFrame = lastFrame;
 			plugin.Stop();
 			stopped.WaitOne();
-			plugin.Deinitialize();
 
 			string pngFile = Path.Combine(Path.GetTempPath(), "ValsaVo.png");
 			PngBitmapEncoder encoder = new PngBitmapEncoder();
@@ -101,6 +102,7 @@ namespace ZenmeTec.Example
 				encoder.Save(stream);
 			}
 			Console.WriteLine(pngFile);
+			plugin.Deinitialize();
 			return 0;
 		}
 	}

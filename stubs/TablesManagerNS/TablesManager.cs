@@ -64,12 +64,9 @@ namespace TablesManagerNS
 		{
 			lock (_lock)
 			{
-				DateTime writeTime = File.GetLastWriteTimeUtc(DataBaseAddress);
-				_database = XDocument.Load(DataBaseAddress);
-				_databaseWriteTime = writeTime;
+				ReadDatabase();
 				XElement game = _database.Root.Element("Game");
 				_gameInfo = game == null ? new Dictionary<string, string>() : Columns(game);
-				ReadTeamsGoals();
 			}
 		}
 
@@ -124,24 +121,26 @@ namespace TablesManagerNS
 		{
 			lock (_lock)
 			{
-				if (_database != null)
+				if (_database != null && File.GetLastWriteTimeUtc(DataBaseAddress) != _databaseWriteTime)
 				{
-					DateTime writeTime = File.GetLastWriteTimeUtc(DataBaseAddress);
-					if (writeTime != _databaseWriteTime)
+					try
 					{
-						try
-						{
-							_database = XDocument.Load(DataBaseAddress);
-							_databaseWriteTime = writeTime;
-							ReadTeamsGoals();
-						}
-						catch (IOException) { }
-						catch (XmlException) { }
+						ReadDatabase();
 					}
+					catch (IOException) { }
+					catch (XmlException) { }
 				}
 				team1Goals = _teamsGoals[0];
 				team2Goals = _teamsGoals[1];
 			}
+		}
+
+		void ReadDatabase()
+		{
+			DateTime writeTime = File.GetLastWriteTimeUtc(DataBaseAddress);
+			_database = XDocument.Load(DataBaseAddress);
+			_databaseWriteTime = writeTime;
+			ReadTeamsGoals();
 		}
 
 		void ReadTeamsGoals()

@@ -150,8 +150,10 @@ namespace TitlePluginsInterfaces
 			m_animationStopEvent.Reset();
 			_globalShot = 0;
 			_bRunning = true;
-			StartDataUpdating();
+			// The plug-in resets its run before its data updating starts, so that what the first
+			// read queues plays after the appearance.
 			StartInternal();
+			StartDataUpdating();
 			_fifoPlayer = new FifoPlayer(m_regionFifo, _fifoPool.FrameDurationMS, (buffer, shot) => FramePlayed?.Invoke(buffer, shot), EndRun);
 			_fifoPlayer.Start();
 			for (int i = 0; i < _dispatchers.Length; ++i)

@@ -23,7 +23,8 @@ namespace TitlePluginsInterfaces.DynamicInfoSources
 		public event EventHandler<DynamicInfoChangedEventArgs<DynamicInfo>> InfoChanged;
 
 		/// <summary>
-		/// With startNow the source is loaded at once; otherwise by the polling thread.
+		/// With startNow the source is loaded at once; otherwise on the polling thread's first
+		/// round, one poll interval after Start.
 		/// </summary>
 		public void RegisterSource(IDynamicInfoSource<DynamicInfo> source, bool startNow)
 		{
@@ -61,12 +62,12 @@ namespace TitlePluginsInterfaces.DynamicInfoSources
 		}
 
 		/// <summary>
-		/// Loads each source not loaded yet and polls the others, every s_pollInterval ms. A source
-		/// that fails is tried again on the next round.
+		/// Every s_pollInterval ms, the first round included, loads each source not loaded yet and
+		/// polls the others. A source that fails is tried again on the next round.
 		/// </summary>
 		void Poll()
 		{
-			do
+			while (!_stopEvent.WaitOne(s_pollInterval))
 			{
 				List<IDynamicInfoSource<DynamicInfo>> sources;
 				lock (_sources)
@@ -98,7 +99,6 @@ namespace TitlePluginsInterfaces.DynamicInfoSources
 					}
 				}
 			}
-			while (!_stopEvent.WaitOne(s_pollInterval));
 		}
 
 		void LoadSource(IDynamicInfoSource<DynamicInfo> source)

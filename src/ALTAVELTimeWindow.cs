@@ -396,7 +396,7 @@ namespace ZenmeTec
         /// </summary>
         public void SetTeamPeriodScore(int teamIndex, string value)
         {
-            if (value != _changingParams.GetTeamPeriodScore(teamIndex))
+            if (m_titleWndCtrl != null && value != _changingParams.GetTeamPeriodScore(teamIndex))
             {
                 _changingParams.SetTeamPeriodScore(teamIndex, value);
                 if (!m_titleWndCtrl.Dispatcher.CheckAccess())
@@ -524,14 +524,14 @@ namespace ZenmeTec
             {
                 m_titleWndCtrl.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    _advIdleSb.Stop();
+                    _advIdleSb.Stop(mainCanvas);
                     _bAdvIdleSbStarted = false;
                 }
                 ));
             }
             else
             {
-                _advIdleSb.Stop();
+                _advIdleSb.Stop(mainCanvas);
                 _bAdvIdleSbStarted = false;
             }
         }
@@ -690,7 +690,7 @@ namespace ZenmeTec
                                                               new TimeSpan(0, 0, 0, 0, index1 * Constants.s_frameDuration),
                                                               TimeSeekOrigin.BeginTime);
                 }
-                _sbStates[index].Sb.Stop();
+                _sbStates[index].Sb.Stop(mainCanvas);
             }
         }
         protected override void FillRestrictedNames()

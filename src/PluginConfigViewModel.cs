@@ -79,11 +79,12 @@ namespace ZenmeTec
 					if(String.IsNullOrEmpty(_xamlFile))
 						AddError(_pcea_xamlFile.PropertyName, "Xaml file is empty");
 
-					// Only the field is written, so no change event is raised for XamlFile4Dialog;
-					// the caller raises it afterwards.
+					// Only the field is written, so the two setters do not call each other; its
+					// change event is raised here.
 					_xamlFile4Dialog = _plugin.GetFullPath(_xamlFile);
 					Validate();
 					OnPropertyChanged(_pcea_xamlFile);
+					OnPropertyChanged(_pcea_xamlFile4Dialog);
 				}
 			}
 		}

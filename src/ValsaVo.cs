@@ -172,11 +172,12 @@ namespace ZenmeTec
 
         private void _dynInfoSrcMgr_InfoChanged(object sender, DynamicInfoChangedEventArgs<DynamicInfo> e)
         {
-            e.Info.AcceptVisitor(this);
-            Dictionary<string, string> param = new Dictionary<string, string>();
-            string paramStr = string.Format(StandartXamlParamsSource.s_gameParamTemplate, e.Info.Name);
-            param[paramStr] = e.Info.Value;
-            SetXamlParams(param);
+            // The visitor stores the changed value under its game, team or player parameter name.
+            lock (_dynInfoParams)
+            {
+                e.Info.AcceptVisitor(this);
+                SetXamlParams(_dynInfoParams);
+            }
         }
 
         void InitSportPlayerInfo()
@@ -454,11 +455,14 @@ namespace ZenmeTec
                 QueuedStoryboardComparer<ALTAVELTimeWindow.TitleWindowStoryboardTypes> qcs = new QueuedStoryboardComparer<ALTAVELTimeWindow.TitleWindowStoryboardTypes>();
                 // A goal animation is queued as an out/in pair, and only when neither half is
                 // already waiting. Rapid repeated changes then play once, showing the latest
-                // total.
-                if (!bFirstTimeChanged && !_storyboardsQueues[s_simpleSbIndex].Contains(qsb1, qcs) && !_storyboardsQueues[s_simpleSbIndex].Contains(qsb2, qcs))
+                // total. The queue is shared with the animation threads, under the frame lock.
+                lock (_nextLock)
                 {
-                    _storyboardsQueues[s_simpleSbIndex].Enqueue(qsb1);
-                    _storyboardsQueues[s_simpleSbIndex].Enqueue(qsb2);
+                    if (!bFirstTimeChanged && !_storyboardsQueues[s_simpleSbIndex].Contains(qsb1, qcs) && !_storyboardsQueues[s_simpleSbIndex].Contains(qsb2, qcs))
+                    {
+                        _storyboardsQueues[s_simpleSbIndex].Enqueue(qsb1);
+                        _storyboardsQueues[s_simpleSbIndex].Enqueue(qsb2);
+                    }
                 }
             }
             var team2GoalsStr = GetTotalScore(teamsGoals2);
@@ -487,10 +491,13 @@ namespace ZenmeTec
                 QueuedStoryboard<ALTAVELTimeWindow.TitleWindowStoryboardTypes> qsb1 = new QueuedStoryboard<ALTAVELTimeWindow.TitleWindowStoryboardTypes>(sbType1, null);
                 QueuedStoryboard<ALTAVELTimeWindow.TitleWindowStoryboardTypes> qsb2 = new QueuedStoryboard<ALTAVELTimeWindow.TitleWindowStoryboardTypes>(sbType2, null);
                 QueuedStoryboardComparer<ALTAVELTimeWindow.TitleWindowStoryboardTypes> qcs = new QueuedStoryboardComparer<ALTAVELTimeWindow.TitleWindowStoryboardTypes>();
-                if (!bFirstTimeChanged && !_storyboardsQueues[s_simpleSbIndex].Contains(qsb1, qcs) && !_storyboardsQueues[s_simpleSbIndex].Contains(qsb2, qcs))
+                lock (_nextLock)
                 {
-                    _storyboardsQueues[s_simpleSbIndex].Enqueue(qsb1);
-                    _storyboardsQueues[s_simpleSbIndex].Enqueue(qsb2);
+                    if (!bFirstTimeChanged && !_storyboardsQueues[s_simpleSbIndex].Contains(qsb1, qcs) && !_storyboardsQueues[s_simpleSbIndex].Contains(qsb2, qcs))
+                    {
+                        _storyboardsQueues[s_simpleSbIndex].Enqueue(qsb1);
+                        _storyboardsQueues[s_simpleSbIndex].Enqueue(qsb2);
+                    }
                 }
             }
         }
@@ -569,18 +576,25 @@ namespace ZenmeTec
                 }
 
                 // Events whose player cannot be found in the database are logged and not animated,
-                // but the version is still recorded, so the same event is not retried.
+                // but the version is still recorded, so the same event is not retried. The queue is
+                // shared with the animation threads, under the frame lock.
                 if (GetPlayerByTeamIdAndButtonId(lastPointsTeamId, lastPlayerButtonInd) == null)
                 {
                     _logger?.LogText(string.Format("ValsaVo: wrang last player ID - no such player info!!! teamId = {0}, buttonInd = {1}", lastPointsTeamId, lastPlayerButtonInd));
                 }
                 else if (updationType == enumUpdationType.Fouls)
                 {
-                    _storyboardsQueues[s_lastSbIndex].Enqueue(new QueuedStoryboard<ALTAVELTimeWindow.TitleWindowStoryboardTypes>(ALTAVELTimeWindow.TitleWindowStoryboardTypes.LastFoulSb, new Tuple<int, int>(lastPointsTeamId, lastPlayerButtonInd)));
+                    lock (_nextLock)
+                    {
+                        _storyboardsQueues[s_lastSbIndex].Enqueue(new QueuedStoryboard<ALTAVELTimeWindow.TitleWindowStoryboardTypes>(ALTAVELTimeWindow.TitleWindowStoryboardTypes.LastFoulSb, new Tuple<int, int>(lastPointsTeamId, lastPlayerButtonInd)));
+                    }
                 }
                 else if (updationType == enumUpdationType.Score)
                 {
-                    _storyboardsQueues[s_lastSbIndex].Enqueue(new QueuedStoryboard<ALTAVELTimeWindow.TitleWindowStoryboardTypes>(ALTAVELTimeWindow.TitleWindowStoryboardTypes.LastScoreSb, new Tuple<int, int>(lastPointsTeamId, lastPlayerButtonInd)));
+                    lock (_nextLock)
+                    {
+                        _storyboardsQueues[s_lastSbIndex].Enqueue(new QueuedStoryboard<ALTAVELTimeWindow.TitleWindowStoryboardTypes>(ALTAVELTimeWindow.TitleWindowStoryboardTypes.LastScoreSb, new Tuple<int, int>(lastPointsTeamId, lastPlayerButtonInd)));
+                    }
                 }
 
                 return true;
@@ -1603,12 +1617,7 @@ namespace ZenmeTec
                     if(playerId == info.PlayerId)
                     {
                         string paramStr = string.Format(s_playerParamTemplate, teamXamlId, proj.Key, info.Name);
-                        if (_dynInfoParams.ContainsKey(paramStr))
-                        {
-                            // A parameter already collected for this slot keeps its first value.
-                            break;
-                        }
-                        _dynInfoParams.Add(paramStr, info.Value);
+                        _dynInfoParams[paramStr] = info.Value;
                         break;
                     }
                 }

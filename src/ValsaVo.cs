@@ -372,12 +372,12 @@ namespace ZenmeTec
                 {
                     // The player info interface uses group 1 for team id 1 and group 0 for
                     // anything else.
-                    int int65PlayerGroup = (teamId == 1) ? 1 : 0;
+                    int playerGroup = (teamId == 1) ? 1 : 0;
                     try
                     {
                         // When the extended interface gives a shirt number, the player is matched
                         // by Number. If the call throws, matching falls back to ButtonId.
-                        slSportPlayerInfo2.GetPlayerInfo(int65PlayerGroup, playerId, 0, out string playerNumberStr);
+                        slSportPlayerInfo2.GetPlayerInfo(playerGroup, playerId, 0, out string playerNumberStr);
                         curParamName = s_playerNumberParamName;
                         curParamValue = playerNumberStr;
                     }

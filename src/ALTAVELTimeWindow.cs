@@ -669,10 +669,10 @@ namespace ZenmeTec
             // Seeks run to every frame from 0 up to CurrFrame rather than jumping straight to
             // CurrFrame, so each intermediate frame is visited in order. The loop bound is
             // inclusive, so CurrFrame 0 still performs one seek.
-            for (int index1 = 0; index1 <= _sbStates[index].CurrFrame && _sbStates[index].Sb != null; ++index1)
+            for (int frameIndex = 0; frameIndex <= _sbStates[index].CurrFrame && _sbStates[index].Sb != null; ++frameIndex)
             {
                 _sbStates[index].Sb.SeekAlignedToLastTick(mainCanvas,
-                                                          new TimeSpan(0, 0, 0, 0, index1 * Constants.s_frameDuration),
+                                                          new TimeSpan(0, 0, 0, 0, frameIndex * Constants.s_frameDuration),
                                                           TimeSeekOrigin.BeginTime);
             }
         }
@@ -684,10 +684,10 @@ namespace ZenmeTec
                 // current frame to its last frame and then stopped. This leaves it in its end
                 // state instead of cut off mid-way.
                 int seekFrame = (int)(GetStoryboardDuration(_sbStates[index].SbType).TotalMilliseconds) / Constants.s_frameDuration;
-                for (int index1 = _sbStates[index].CurrFrame; index1 <= seekFrame; ++index1)
+                for (int frameIndex = _sbStates[index].CurrFrame; frameIndex <= seekFrame; ++frameIndex)
                 {
                     _sbStates[index].Sb.SeekAlignedToLastTick(mainCanvas,
-                                                              new TimeSpan(0, 0, 0, 0, index1 * Constants.s_frameDuration),
+                                                              new TimeSpan(0, 0, 0, 0, frameIndex * Constants.s_frameDuration),
                                                               TimeSeekOrigin.BeginTime);
                 }
                 _sbStates[index].Sb.Stop(mainCanvas);

@@ -511,10 +511,10 @@ namespace ZenmeTec
                     return false;
                 }
 
-                _slSportPlayerInfo.GetScoreInfoVersion(0, out uint team1ScoresInfoVersion);
-                _slSportPlayerInfo.GetScoreInfoVersion(1, out uint team2ScoresInfoVersion);
-                _slSportPlayerInfo.GetFoulsInfoVersion(0, out uint team1FoulsInfoVersion);
-                _slSportPlayerInfo.GetFoulsInfoVersion(1, out uint team2FoulsInfoVersion);
+                _slSportPlayerInfo.GetScoreInfoVersion(s_team1Id, out uint team1ScoresInfoVersion);
+                _slSportPlayerInfo.GetScoreInfoVersion(s_team2Id, out uint team2ScoresInfoVersion);
+                _slSportPlayerInfo.GetFoulsInfoVersion(s_team1Id, out uint team1FoulsInfoVersion);
+                _slSportPlayerInfo.GetFoulsInfoVersion(s_team2Id, out uint team2FoulsInfoVersion);
 
                 int lastPlayerButtonInd = 0;
                 int lastPlayerFouls;
@@ -527,12 +527,12 @@ namespace ZenmeTec
                 // false, so changes that arrive together are queued one after another.
                 if (_gameRTInfo.Team1ScoresInfoVersion != team1ScoresInfoVersion)
                 {
-                    _slSportPlayerInfo.GetLastPlayerScore(0, out lastPlayerButtonInd, out lastPlayerFouls, out infoVersion);
+                    _slSportPlayerInfo.GetLastPlayerScore(s_team1Id, out lastPlayerButtonInd, out lastPlayerFouls, out infoVersion);
                     // The version stored is the one returned with the last-player data, not the
                     // one polled above. That keeps the stored version matching the data actually
                     // read.
                     _gameRTInfo.Team1ScoresInfoVersion = infoVersion;
-                    lastPointsTeamId = 0;
+                    lastPointsTeamId = s_team1Id;
                     if (_gameRTInfo.SetTeam1PlayerScore(lastPlayerButtonInd, lastPlayerFouls))
                     {
                         updationType = enumUpdationType.Score;
@@ -540,9 +540,9 @@ namespace ZenmeTec
                 }
                 else if (_gameRTInfo.Team2ScoresInfoVersion != team2ScoresInfoVersion)
                 {
-                    _slSportPlayerInfo.GetLastPlayerScore(1, out lastPlayerButtonInd, out lastPlayerFouls, out infoVersion);
+                    _slSportPlayerInfo.GetLastPlayerScore(s_team2Id, out lastPlayerButtonInd, out lastPlayerFouls, out infoVersion);
                     _gameRTInfo.Team2ScoresInfoVersion = infoVersion;
-                    lastPointsTeamId = 1;
+                    lastPointsTeamId = s_team2Id;
                     if (_gameRTInfo.SetTeam2PlayerScore(lastPlayerButtonInd, lastPlayerFouls))
                     {
                         updationType = enumUpdationType.Score;
@@ -550,10 +550,10 @@ namespace ZenmeTec
                 }
                 else if (_gameRTInfo.Team1FoulsInfoVersion != team1FoulsInfoVersion)
                 {
-                    _slSportPlayerInfo.GetLastPlayerFoulsPeriod(0, out lastPlayerButtonInd, out int lastPlayerFoulsPeriod, out infoVersion);
-                    _slSportPlayerInfo.GetPlayerFoulsTotal(0, lastPlayerButtonInd, out lastPlayerFouls);
+                    _slSportPlayerInfo.GetLastPlayerFoulsPeriod(s_team1Id, out lastPlayerButtonInd, out int lastPlayerFoulsPeriod, out infoVersion);
+                    _slSportPlayerInfo.GetPlayerFoulsTotal(s_team1Id, lastPlayerButtonInd, out lastPlayerFouls);
                     _gameRTInfo.Team1FoulsInfoVersion = infoVersion;
-                    lastPointsTeamId = 0;
+                    lastPointsTeamId = s_team1Id;
                     if (_gameRTInfo.SetTeam1PlayerFoul(lastPlayerButtonInd, lastPlayerFoulsPeriod, lastPlayerFouls))
                     {
                         updationType = enumUpdationType.Fouls;
@@ -561,10 +561,10 @@ namespace ZenmeTec
                 }
                 else if (_gameRTInfo.Team2FoulsInfoVersion != team2FoulsInfoVersion)
                 {
-                    _slSportPlayerInfo.GetLastPlayerFoulsPeriod(1, out lastPlayerButtonInd, out int lastPlayerFoulsPeriod, out infoVersion);
-                    _slSportPlayerInfo.GetPlayerFoulsTotal(1, lastPlayerButtonInd, out lastPlayerFouls);
+                    _slSportPlayerInfo.GetLastPlayerFoulsPeriod(s_team2Id, out lastPlayerButtonInd, out int lastPlayerFoulsPeriod, out infoVersion);
+                    _slSportPlayerInfo.GetPlayerFoulsTotal(s_team2Id, lastPlayerButtonInd, out lastPlayerFouls);
                     _gameRTInfo.Team2FoulsInfoVersion = infoVersion;
-                    lastPointsTeamId = 1;
+                    lastPointsTeamId = s_team2Id;
                     if (_gameRTInfo.SetTeam2PlayerFoul(lastPlayerButtonInd, lastPlayerFoulsPeriod, lastPlayerFouls))
                     {
                         updationType = enumUpdationType.Fouls;
@@ -617,13 +617,13 @@ namespace ZenmeTec
                 _slSportPlayerInfo.GetMaxNumPlayers(out int maxPlayersCount);
                 _gameRTInfo.SetPlayersNumber(maxPlayersCount);
 
-                _slSportPlayerInfo.GetScoreInfoVersion(0, out uint gameRTVersion);
+                _slSportPlayerInfo.GetScoreInfoVersion(s_team1Id, out uint gameRTVersion);
                 _gameRTInfo.Team1ScoresInfoVersion = gameRTVersion;
-                _slSportPlayerInfo.GetScoreInfoVersion(1, out gameRTVersion);
+                _slSportPlayerInfo.GetScoreInfoVersion(s_team2Id, out gameRTVersion);
                 _gameRTInfo.Team2ScoresInfoVersion = gameRTVersion;
-                _slSportPlayerInfo.GetFoulsInfoVersion(0, out gameRTVersion);
+                _slSportPlayerInfo.GetFoulsInfoVersion(s_team1Id, out gameRTVersion);
                 _gameRTInfo.Team1FoulsInfoVersion = gameRTVersion;
-                _slSportPlayerInfo.GetFoulsInfoVersion(1, out gameRTVersion);
+                _slSportPlayerInfo.GetFoulsInfoVersion(s_team2Id, out gameRTVersion);
                 _gameRTInfo.Team2FoulsInfoVersion = gameRTVersion;
             }
         }

@@ -118,7 +118,7 @@ namespace ZenmeTec
 
         private readonly TitleWindowChangingParam _changingParams = new TitleWindowChangingParam();
 
-        StoryboardState[] _sbStates = new StoryboardState[2];
+        StoryboardState[] _sbStates = new StoryboardState[ValsaVo.s_sbTypesCount];
 
         private TextBlock team1Goals = null;
         private TextBlock team2Goals = null;
